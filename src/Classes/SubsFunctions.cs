@@ -471,4 +471,7 @@ internal class VarGlobals
     static public bool DbExists = false;
     static public bool LoadTasks { get; set; } = false;
     static public bool BackendPdvCheck { get; set; } = false;
+    static public int? Client { get; set; }
+    static public int? Site { get; set; }
+    static public string? ClientName { get; set; }
 }

@@ -110,7 +110,7 @@ namespace PriroLio.Migrations
 
                 b.HasKey("Id");
 
-                b.HasIndex("Id").HasDatabaseName("IX_AppCfg_Id");
+                b.HasIndex("Id").HasName("IX_AppCfg_Id");
 
                 b.ToTable("AppCfgs");
             });
@@ -185,7 +185,7 @@ namespace PriroLio.Migrations
 
                 b.HasKey("Id");
 
-                b.HasIndex("Id").HasDatabaseName("IX_AppTask_Id");
+                b.HasIndex("Id").HasName("IX_AppTask_Id");
 
                 b.ToTable("AppTasks");
             });
@@ -225,7 +225,7 @@ namespace PriroLio.Migrations
 
                 b.HasKey("Id");
 
-                b.HasIndex("Id").HasDatabaseName("IX_TaskLog_Id");
+                b.HasIndex("Id").HasName("IX_TaskLog_Id");
 
                 b.ToTable("TaskLogs");
             });

@@ -102,7 +102,7 @@ namespace PriroLio
 
             // The database file must be in the data directory. LoadData checks that same path
             // before querying.
-            optionsBuilder.UseSqlite($"Data Source={VarGlobals.DataDirectory}\\sierratask.db");
+            optionsBuilder.UseSqlite($"Data Source={VarGlobals.DataDirectory}/sierratask.db");
 
             AppDbContext dbContext = new(optionsBuilder.Options);
 
@@ -137,6 +137,10 @@ namespace PriroLio
             // A 250 ms tick keeps the seconds on the clock from visibly lagging.
             timer2.Interval = 250;
             timer2.Enabled = true;
+
+            // The status label asks the service every few seconds.
+            timer1.Interval = 5000;
+            timer1.Enabled = true;
 
             // The setting is in seconds and the timer wants milliseconds. The default 300000 gives
             // 300,000,000 ms. The product must fit in an int, so the setting must stay at or below
@@ -192,9 +196,9 @@ namespace PriroLio
 
         private async void LoadData()
         {
-            if (!File.Exists(VarGlobals.DataDirectory + "\\sierratask.db"))
+            if (!File.Exists(VarGlobals.DataDirectory + "/sierratask.db"))
             {
-                MessageBox.Show("No se encuentran datos - " + VarGlobals.DataDirectory + "\\sierratask.db");
+                MessageBox.Show("No se encuentran datos - " + VarGlobals.DataDirectory + "/sierratask.db");
                 return;
             }
 
@@ -238,6 +242,7 @@ namespace PriroLio
         {
             Controls.Add(richTextBoxLogs);
             tabPage3.Controls.Add(richTextBoxLogs);
+            richTextBoxLogs.TextChanged += richTextBox_TextChanged;
         }
 
         /// <summary>
@@ -1579,9 +1584,9 @@ namespace PriroLio
                         string conn = "Server=" + servidor + ";uid=sa;pwd=<password>;Integrated Security=False;TrustServerCertificate=True;Connection Timeout=10;Database=BdPdv;";
                         string querystr = "SELECT PdvPrm_HorCie FROM PdvPrm";
 
-                        await using (SqlConnection connection = new(conn))
+                        using (SqlConnection connection = new(conn))
                         {
-                            await using (SqlCommand command = new(querystr, connection))
+                            using (SqlCommand command = new(querystr, connection))
                             {
                                 command.CommandType = CommandType.Text;
                                 using (SqlDataAdapter sda = new SqlDataAdapter(command))
@@ -1828,7 +1833,7 @@ namespace PriroLio
 
         private IWshRuntimeLibrary.IWshShortcut GetShortcutData(string rutaAccesoDirecto)
         {
-            dynamic shell = Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("72C24DD5-D70A-438B-8A42-98424B88AFB8")));
+            dynamic shell = new IWshRuntimeLibrary.WshShell();
             return (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(rutaAccesoDirecto);
         }
 

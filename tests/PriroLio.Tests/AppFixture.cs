@@ -1,0 +1,125 @@
+using System.Net;
+using System.Net.Sockets;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using PriroLio.Data;
+using PriroLio.Models;
+
+namespace PriroLio.Tests;
+
+[CollectionDefinition("app")]
+public class AppCollection : ICollectionFixture<AppFixture> { }
+
+/// <summary>
+/// The program as Main joins it, on a temporary data folder and a free port: the logger and its log
+/// box on a UI thread, the web host, and the form taken from the host's container.
+/// </summary>
+public sealed class AppFixture : IDisposable
+{
+    public string Root { get; } = Path.Combine(Path.GetTempPath(), "prirolio-" + Guid.NewGuid().ToString("N"));
+    public int Port { get; } = FreePort();
+    public IWebHost Host { get; }
+    public HttpClient Http { get; }
+    private Control _ui;
+    private FrmTaskManager _form;
+
+    public AppFixture()
+    {
+        VarGlobals.DataDirectory = Path.Combine(Root, "data");
+        VarGlobals.LogDirectory = Path.Combine(Root, "logs");
+        Environment.SetEnvironmentVariable("TASKSCHEDULER_DIR", Path.Combine(Root, "scheduler"));
+        var ready = new ManualResetEventSlim();
+        var thread = new Thread(() =>
+        {
+            _ui = new Control();
+            _ = _ui.Handle;
+            Program.CreateLogger();
+            ready.Set();
+            Application.Run();
+        }) { IsBackground = true };
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.Start();
+        ready.Wait();
+
+        var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
+        {
+            ["Kestrel:Endpoints:Http:Url"] = $"http://localhost:{Port}",
+            ["BackendWait"] = "1"
+        }).Build();
+        Host = Program.BuildHost([], config);
+        Host.Start();
+        Http = new HttpClient { BaseAddress = new Uri($"http://localhost:{Port}/") };
+    }
+
+    /// <summary>The program's form, made and shown on the UI thread as Main does.</summary>
+    public FrmTaskManager Form => _form ??= Ui(() =>
+    {
+        var form = Host.Services.GetRequiredService<FrmTaskManager>();
+        form.SetRichTextBox(Program._richTextBox);
+        form.Show();
+        return form;
+    });
+
+    public T Ui<T>(Func<T> func) => (T)_ui.Invoke(func);
+
+    public void Ui(Action action) => _ui.Invoke(action);
+
+    public T Find<T>(Form form, string name) where T : Control => (T)form.Controls.Find(name, true)[0];
+
+    public void Click(Form form, string button) => Ui(() => Find<Button>(form, button).PerformClick());
+
+    public T Db<T>(Func<AppDbContext, T> query)
+    {
+        using var scope = Host.Services.CreateScope();
+        return query(scope.ServiceProvider.GetRequiredService<AppDbContext>());
+    }
+
+    public AppTask AddTask(AppTask task)
+    {
+        Db(db => { db.AppTasks.Add(task); return db.SaveChanges(); });
+        return task;
+    }
+
+    public void ClearTasks() => Db(db => db.Database.ExecuteSqlRaw("DELETE FROM AppTasks; DELETE FROM TaskLogs;"));
+
+    /// <summary>An executable shell script in the temporary folder; it runs the given body.</summary>
+    public string Script(string name, string body)
+    {
+        string path = Path.Combine(Root, name);
+        File.WriteAllText(path, "#!/bin/sh\n" + body + "\n");
+        Process("chmod", "+x " + path).WaitForExit();
+        return path;
+    }
+
+    public static System.Diagnostics.Process Process(string file, string args) =>
+        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(file, args) { UseShellExecute = false });
+
+    public static void WaitFor(Func<bool> condition, int seconds = 20)
+    {
+        var end = DateTime.UtcNow.AddSeconds(seconds);
+        while (!condition())
+        {
+            if (DateTime.UtcNow > end) throw new TimeoutException("condition not met in " + seconds + " s");
+            Thread.Sleep(200);
+        }
+    }
+
+    public static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    public void Dispose()
+    {
+        if (_form != null) Ui(() => _form.Dispose());
+        Hangfire.Logging.LogProvider.SetCurrentLogProvider(null);
+        Host.StopAsync().GetAwaiter().GetResult();
+        Host.Dispose();
+    }
+}
