@@ -6,7 +6,12 @@ root="$(cd "$(dirname "$0")" && pwd)"
 bash "$root/build.sh"
 export PATH="$root/stubs/bin:$PATH" DISPLAY=:98 TZ="${TZ:-America/Mexico_City}"
 xdpyinfo -display :98 >/dev/null 2>&1 || { Xvfb :98 -screen 0 1280x1024x24 >/dev/null 2>&1 & sleep 2; }
-runner="$(ls -d "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48)/xunit.console.exe"
+# The runner is the process's exe, so it carries the program's unhandled-exception policy (src/App.config).
+runner="$root/tests/PriroLio.Tests/bin/runner"
+mkdir -p "$runner"
+cp "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/* "$runner/"
+sed -i 's|<runtime>|<runtime><legacyUnhandledExceptionPolicy enabled="1" />|' "$runner/xunit.console.exe.config"
+runner="$runner/xunit.console.exe"
 log="$(mktemp)"
 set +e
 mono "$runner" "$root/tests/PriroLio.Tests/bin/Debug/net48/PriroLio.Tests.dll" -parallel none -noshadow 2>&1 | tee "$log"

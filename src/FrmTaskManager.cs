@@ -1216,11 +1216,12 @@ namespace PriroLio
                 string originalName = nameTextBox.Text.Trim();
                 string taskName = originalName;
 
-                // Only rows with the same name but a different Id count as clashes, so saving an
-                // existing task under its own name never renames it. While _selectedTaskId is -1
-                // (new or duplicate), every row with that name counts.
-                var tasks = await _dbContext.AppTasks.Where(t => t.Name == originalName && t.Id != _selectedTaskId).ToListAsync();
-                if (tasks.Any())
+                // Only a row with the same name but a different Id is a clash, so saving an
+                // existing task under its own name never renames it; the rows whose names start
+                // with that name give the highest number in use. While _selectedTaskId is -1
+                // (new or duplicate), every row counts.
+                var tasks = await _dbContext.AppTasks.Where(t => t.Name.StartsWith(originalName) && t.Id != _selectedTaskId).ToListAsync();
+                if (tasks.Any(t => t.Name == originalName))
                 {
                     int maxNumber = 0;
                     foreach (AppTask task in tasks)

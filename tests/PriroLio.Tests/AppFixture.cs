@@ -68,7 +68,33 @@ public sealed class AppFixture : IDisposable
 
     public T Find<T>(Form form, string name) where T : Control => (T)form.Controls.Find(name, true)[0];
 
-    public void Click(Form form, string button) => Ui(() => Find<Button>(form, button).PerformClick());
+    /// <summary>Shows the button's tab, as a user would, and clicks the button.</summary>
+    public void Click(Form form, string button) => Ui(() =>
+    {
+        var control = Find<Button>(form, button);
+        if (control.Parent is TabPage page) ((TabControl)page.Parent).SelectedTab = page;
+        control.PerformClick();
+    });
+
+    /// <summary>Reads the tasks again ("Leer Datos") and selects the row of the named task.</summary>
+    public void Select(Form form, string name)
+    {
+        Click(form, "loadButton");
+        int id = Db(db => db.AppTasks.Single(t => t.Name == name).Id);
+        WaitFor(() => Ui(() => Find<DataGridView>(form, "tasksDataGridView").Rows.Count) == Db(db => db.AppTasks.Count()));
+        Ui(() =>
+        {
+            var grid = Find<DataGridView>(form, "tasksDataGridView");
+            var row = grid.Rows.Cast<DataGridViewRow>().Single(r => (int)r.Cells["Id"].Value == id);
+            grid.CurrentCell = null;
+            row.Selected = true;
+            grid.CurrentCell = row.Cells["Name"];
+            // A mouse click on the cell ends in the grid's CellClick event.
+            typeof(DataGridView).GetMethod("OnCellClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(grid, [new DataGridViewCellEventArgs(row.Cells["Name"].ColumnIndex, row.Index)]);
+        });
+        WaitFor(() => Ui(() => Find<Label>(form, "idLabel").Text) == id.ToString());
+    }
 
     public T Db<T>(Func<AppDbContext, T> query)
     {
