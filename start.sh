@@ -1,13 +1,17 @@
 #!/usr/bin/env bash
 # Builds and starts PriroLio.exe under Mono with the stand-ins of stubs/bin on the PATH; without a
-# DISPLAY it starts a virtual one (Xvfb :99). Arguments go to the program: /normal /minimize /hide /install
+# DISPLAY it starts a virtual one (Xvfb :99, window manager openbox). Arguments go to the program: /normal /minimize /hide /install
 set -euo pipefail
 root="$(cd "$(dirname "$0")" && pwd)"
 bash "$root/build.sh"
 export PATH="$root/stubs/bin:$PATH"
 if [ -z "${DISPLAY:-}" ]; then
   export DISPLAY=:99
-  xdpyinfo -display :99 >/dev/null 2>&1 || { Xvfb :99 -screen 0 1280x1024x24 >/dev/null 2>&1 & sleep 2; }
+  if ! xdpyinfo -display :99 >/dev/null 2>&1; then
+    Xvfb :99 -screen 0 1280x1024x24 >/dev/null 2>&1 &
+    sleep 2
+    openbox >/dev/null 2>&1 &
+  fi
 fi
 cd "$root/src/bin/Debug/net48"
 exec mono PriroLio.exe "$@"

@@ -5,7 +5,11 @@ set -euo pipefail
 root="$(cd "$(dirname "$0")" && pwd)"
 bash "$root/build.sh"
 export PATH="$root/stubs/bin:$PATH" DISPLAY=:98 TZ="${TZ:-America/Mexico_City}"
-xdpyinfo -display :98 >/dev/null 2>&1 || { Xvfb :98 -screen 0 1280x1024x24 >/dev/null 2>&1 & sleep 2; }
+if ! xdpyinfo -display :98 >/dev/null 2>&1; then
+  Xvfb :98 -screen 0 1280x1024x24 >/dev/null 2>&1 &
+  sleep 2
+  openbox >/dev/null 2>&1 &
+fi
 # The runner is the process's exe, so it carries the program's unhandled-exception policy (src/App.config).
 runner="$root/tests/PriroLio.Tests/bin/runner"
 mkdir -p "$runner"

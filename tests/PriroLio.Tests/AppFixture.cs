@@ -119,6 +119,27 @@ public sealed class AppFixture : IDisposable
         return path;
     }
 
+    /// <summary>Runs the action with a recording xdg-open first on the PATH; returns what it was handed.</summary>
+    public string[] Opened(Action action, int count)
+    {
+        string bin = Path.Combine(Root, "opener"), record = Path.Combine(bin, "opened.txt");
+        Directory.CreateDirectory(bin);
+        File.Delete(record);
+        File.Copy(Script("xdg-open", $"echo \"$@\" >> {record}"), Path.Combine(bin, "xdg-open"), true);
+        string path = Environment.GetEnvironmentVariable("PATH");
+        Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+        try
+        {
+            action();
+            WaitFor(() => File.Exists(record) && File.ReadAllLines(record).Length == count);
+            return File.ReadAllLines(record);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PATH", path);
+        }
+    }
+
     public static System.Diagnostics.Process Process(string file, string args) =>
         System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(file, args) { UseShellExecute = false });
 
@@ -147,5 +168,6 @@ public sealed class AppFixture : IDisposable
         Hangfire.Logging.LogProvider.SetCurrentLogProvider(null);
         Host.StopAsync().GetAwaiter().GetResult();
         Host.Dispose();
+        try { Directory.Delete(Root, true); } catch (IOException) { }
     }
 }

@@ -1,21 +1,73 @@
+using System.Reflection;
+using Microsoft.Win32.TaskScheduler;
+
 namespace PriroLio.Tests;
 
 [Collection("app")]
 public class WindowTests(AppFixture app)
 {
-    private FrmTaskManager Open(params string[] args) => app.Ui(() =>
+    /// <summary>A new window with these switches, once its Load has handled them.</summary>
+    private FrmTaskManager Open(params string[] args)
     {
-        var form = new FrmTaskManager(args);
-        form.Show();
+        var form = app.Ui(() =>
+        {
+            var f = new FrmTaskManager(args);
+            f.Show();
+            return f;
+        });
+        var timer1 = (System.Windows.Forms.Timer)typeof(FrmTaskManager).GetField("timer1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        AppFixture.WaitFor(() => app.Ui(() => timer1.Enabled));
         return form;
-    });
+    }
+
+    private (bool visible, FormWindowState state) State(Form form) => app.Ui(() => (form.Visible, form.WindowState));
 
     [Fact]
-    public void Normal_switch_shows_the_window_and_its_status()
+    public void Switches_set_the_window_state()
+    {
+        var forms = new[] { Open("/normal"), Open("/minimize"), Open("/hide"), Open("/otro") };
+        Assert.Equal((true, FormWindowState.Normal), State(forms[0]));
+        Assert.Equal(FormWindowState.Minimized, State(forms[1]).state);
+        Assert.Equal((false, FormWindowState.Minimized), State(forms[2]));
+        Assert.Equal((false, FormWindowState.Minimized), State(forms[3]));
+        foreach (var form in forms) app.Ui(() => form.Dispose());
+    }
+
+    [Fact]
+    public void Closing_only_hides_the_window_and_the_tray_Abrir_shows_it_again()
     {
         var form = Open("/normal");
-        AppFixture.WaitFor(() => app.Ui(() => app.Find<Label>(form, "serviceStatusLabel").Text) == "Servicio en ejecucion.");
-        Assert.True(app.Ui(() => form.Visible && form.WindowState == FormWindowState.Normal && form.ShowInTaskbar));
+        app.Ui(() => form.Close());
+        Assert.Equal((false, false), app.Ui(() => (form.Visible, form.IsDisposed)));
+        var tray = (NotifyIcon)typeof(FrmTaskManager).GetField("_notifyIcon", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        app.Ui(() => tray.ContextMenuStrip.Items[0].PerformClick());
+        Assert.Equal((true, FormWindowState.Normal), State(form));
+        Assert.Equal("Abrir", app.Ui(() => tray.ContextMenuStrip.Items[0].Text));
+        app.Ui(() => form.Dispose());
+    }
+
+    [Fact]
+    public void Install_switch_registers_the_logon_task_once()
+    {
+        foreach (var form in new[] { Open("/install"), Open("/install") }) app.Ui(() => form.Dispose());
+        var task = Assert.Single(new TaskService().RootFolder.Tasks);
+        Assert.Equal(VarGlobals.AppName, task.Name);
+        Assert.Contains("Trigger=LogonTrigger", File.ReadAllLines(Path.Combine(TaskService.Folder, task.Name + ".task")));
+    }
+
+    [Fact]
+    public void L_and_T_open_the_logs_folder_and_the_scheduler_view()
+    {
+        var form = app.Form;
+        var opened = app.Opened(() => { app.Click(form, "logsButton"); app.Click(form, "taskMgrButton"); }, 2);
+        Assert.Equal([VarGlobals.LogDirectory, TaskService.Folder], opened);
+    }
+
+    [Fact]
+    public void Clock_label_ticks_while_the_window_is_shown()
+    {
+        var form = Open("/normal");
+        AppFixture.WaitFor(() => app.Ui(() => app.Find<Label>(form, "timeLabel").Text) == DateTime.Now.ToString("HH:mm:ss"));
         app.Ui(() => form.Dispose());
     }
 }
