@@ -62,6 +62,13 @@ public sealed class AppFixture : IDisposable
         return form;
     });
 
+    /// <summary>Whether the service lists a recurring job of that name; false while it cannot answer.</summary>
+    public bool HasJob(string name)
+    {
+        try { return Http.GetStringAsync("api/jobs").Result.Contains($"\"Id\":\"{name}\""); }
+        catch (AggregateException) { return false; }
+    }
+
     public T Ui<T>(Func<T> func) => (T)_ui.Invoke(func);
 
     public void Ui(Action action) => _ui.Invoke(action);
@@ -142,6 +149,14 @@ public sealed class AppFixture : IDisposable
 
     public static System.Diagnostics.Process Process(string file, string args) =>
         System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(file, args) { UseShellExecute = false });
+
+    public static string Output(string file, string args)
+    {
+        var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true });
+        string output = process.StandardOutput.ReadToEnd();
+        process.WaitForExit();
+        return output;
+    }
 
     public static void WaitFor(Func<bool> condition, int seconds = 20)
     {

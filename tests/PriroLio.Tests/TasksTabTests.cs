@@ -74,10 +74,10 @@ public class TasksTabTests(AppFixture app)
         app.AddTask(new AppTask { Name = "Vigilar proceso", Path = "/bin/true", TaskType = 1, IntervalInMinutes = 5, IsEnabled = 1, ExecuteAt = DateTime.Now });
         app.Select(form, "Vigilar proceso");
         app.Ui(() => form.ReloadServiceTasks(false));
-        AppFixture.WaitFor(() => app.Http.GetStringAsync("api/jobs").Result.Contains("Vigilar proceso"));
+        AppFixture.WaitFor(() => app.HasJob("Vigilar proceso"));
         app.Click(form, "deleteButton");
         AppFixture.WaitFor(() => Task("Vigilar proceso") == null);
-        AppFixture.WaitFor(() => !app.Http.GetStringAsync("api/jobs").Result.Contains("Vigilar proceso"));
+        AppFixture.WaitFor(() => !app.HasJob("Vigilar proceso"));
     }
 
     [Fact]
@@ -124,7 +124,7 @@ public class TasksTabTests(AppFixture app)
         app.AddTask(new AppTask { Name = "Diaria", Path = app.Script("diaria.sh", $"date > {output}"), TaskType = 0, IsEnabled = 1, ExecuteAt = DateTime.Now.AddHours(3) });
         app.Select(form, "Diaria");
         app.Ui(() => form.ReloadServiceTasks(false));
-        AppFixture.WaitFor(() => app.Http.GetStringAsync("api/jobs").Result.Contains("Diaria"));
+        AppFixture.WaitFor(() => app.HasJob("Diaria"));
         app.Click(form, "executeButton");
         AppFixture.WaitFor(() => File.Exists(output), 40);
     }
@@ -181,6 +181,24 @@ public class TasksTabTests(AppFixture app)
 
         AppFixture.WaitFor(() => app.Ui(() => Program._richTextBox.Text).Contains("ReadBdPdv"), 30);
         Assert.Equal(before, app.Ui(() => (app.Find<DateTimePicker>(form, "skipStartTimeDateTimePicker").Value, app.Find<DateTimePicker>(form, "skipEndTimeDateTimePicker").Value)));
+        app.Click(form, "clearButton");
+    }
+
+    [Fact]
+    public void Browse_fills_the_path_and_the_empty_name_and_offers_Pdv_time_for_svrpdv()
+    {
+        var form = Form();
+        app.Click(form, "newButton");
+        app.Ui(() => app.Find<ComboBox>(form, "taskTypeComboBox").SelectedIndex = 1);
+        app.Ui(() => app.Find<CheckBox>(form, "skipTimeCheckbox").Checked = true);
+        string program = app.Script("svrpdv.sh", "true");
+        app.Ui(() => app.Find<Button>(form, "browseButton").BeginInvoke((MethodInvoker)(() => app.Find<Button>(form, "browseButton").PerformClick())));
+        AppFixture.WaitFor(() => AppFixture.Output("xdotool", "search --name \"Archivos ejecutables\"").Length > 0);
+        Thread.Sleep(500);
+        AppFixture.Output("xdotool", $"type --delay 30 {program}");
+        AppFixture.Output("xdotool", "key Return");
+        AppFixture.WaitFor(() => app.Ui(() => app.Find<TextBox>(form, "pathTextBox").Text) == program);
+        Assert.Equal(("svrpdv", true), app.Ui(() => (app.Find<TextBox>(form, "nameTextBox").Text, app.Find<CheckBox>(form, "useBdPdvTime").Enabled)));
         app.Click(form, "clearButton");
     }
 }

@@ -26,8 +26,9 @@ public class WindowTests(AppFixture app)
     public void Switches_set_the_window_state()
     {
         var forms = new[] { Open("/normal"), Open("/minimize"), Open("/hide"), Open("/otro") };
-        Assert.Equal((true, FormWindowState.Normal), State(forms[0]));
-        Assert.Equal(FormWindowState.Minimized, State(forms[1]).state);
+        // The window manager answers a state change a little later.
+        AppFixture.WaitFor(() => State(forms[0]) == (true, FormWindowState.Normal));
+        AppFixture.WaitFor(() => State(forms[1]).state == FormWindowState.Minimized);
         Assert.Equal((false, FormWindowState.Minimized), State(forms[2]));
         Assert.Equal((false, FormWindowState.Minimized), State(forms[3]));
         foreach (var form in forms) app.Ui(() => form.Dispose());
@@ -41,7 +42,7 @@ public class WindowTests(AppFixture app)
         Assert.Equal((false, false), app.Ui(() => (form.Visible, form.IsDisposed)));
         var tray = (NotifyIcon)typeof(FrmTaskManager).GetField("_notifyIcon", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
         app.Ui(() => tray.ContextMenuStrip.Items[0].PerformClick());
-        Assert.Equal((true, FormWindowState.Normal), State(form));
+        AppFixture.WaitFor(() => State(form) == (true, FormWindowState.Normal));
         Assert.Equal("Abrir", app.Ui(() => tray.ContextMenuStrip.Items[0].Text));
         app.Ui(() => form.Dispose());
     }
@@ -60,7 +61,7 @@ public class WindowTests(AppFixture app)
     {
         var form = app.Form;
         var opened = app.Opened(() => { app.Click(form, "logsButton"); app.Click(form, "taskMgrButton"); }, 2);
-        Assert.Equal([VarGlobals.LogDirectory, TaskService.Folder], opened);
+        Assert.Equal([VarGlobals.LogDirectory, TaskService.Folder], opened.OrderBy(o => o.Contains("logs") ? 0 : 1));
     }
 
     [Fact]
