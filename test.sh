@@ -18,7 +18,7 @@ sed -i 's|<runtime>|<runtime><legacyUnhandledExceptionPolicy enabled="1" />|' "$
 runner="$runner/xunit.console.exe"
 log="$(mktemp)"
 set +e
-mono "$runner" "$root/tests/PriroLio.Tests/bin/Debug/net48/PriroLio.Tests.dll" -parallel none -noshadow 2>&1 | tee "$log"
+timeout 1500 mono "$runner" "$root/tests/PriroLio.Tests/bin/Debug/net48/PriroLio.Tests.dll" -parallel none -noshadow 2>&1 | tee "$log"
 rc=${PIPESTATUS[0]}
 set -e
 total=$(grep -oP 'Total: \K[0-9]+' "$log" | tail -1); failed=$(grep -oP 'Failed: \K[0-9]+' "$log" | tail -1)

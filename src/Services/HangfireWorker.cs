@@ -524,7 +524,6 @@ namespace PriroLio.Services
                         msg = "Error (388) al al llamar al API - Tarea " + task.Name + " - " + ex.Message;
                         _logger.LogError(ex, "Error (388) al al llamar al API - Tarea {taskName} - {error}", task.Name, ex.Message);
                         _backendPdv = false;
-                        throw;
                     }
 
                     // Only the first result after a failure or an invalid argument is logged.

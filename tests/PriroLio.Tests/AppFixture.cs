@@ -179,7 +179,12 @@ public sealed class AppFixture : IDisposable
 
     public void Dispose()
     {
-        if (_form != null) Ui(() => _form.Dispose());
+        // No window may ask the stopped service for its status (a message box would wait forever).
+        Ui(() =>
+        {
+            foreach (var form in Application.OpenForms.Cast<Form>().ToList()) form.Dispose();
+            Application.ExitThread();
+        });
         Hangfire.Logging.LogProvider.SetCurrentLogProvider(null);
         Host.StopAsync().GetAwaiter().GetResult();
         Host.Dispose();

@@ -26,12 +26,19 @@ public class WindowTests(AppFixture app)
     public void Switches_set_the_window_state()
     {
         var forms = new[] { Open("/normal"), Open("/minimize"), Open("/hide"), Open("/otro") };
-        // The window manager answers a state change a little later.
-        AppFixture.WaitFor(() => State(forms[0]) == (true, FormWindowState.Normal));
-        AppFixture.WaitFor(() => State(forms[1]).state == FormWindowState.Minimized);
-        Assert.Equal((false, FormWindowState.Minimized), State(forms[2]));
-        Assert.Equal((false, FormWindowState.Minimized), State(forms[3]));
-        foreach (var form in forms) app.Ui(() => form.Dispose());
+        try
+        {
+            (bool, bool) Shown(Form form) => app.Ui(() => (form.Visible, form.ShowInTaskbar));
+            // The window manager answers a state change a little later; whether it iconifies a window
+            // that is mapped minimized varies, so /minimize is told by its hidden taskbar entry.
+            AppFixture.WaitFor(() => State(forms[0]) == (true, FormWindowState.Normal));
+            Assert.Equal([(true, true), (true, false), (false, false), (false, false)], forms.Select(Shown));
+            Assert.Equal([FormWindowState.Minimized, FormWindowState.Minimized], forms.Skip(2).Select(f => State(f).state));
+        }
+        finally
+        {
+            foreach (var form in forms) app.Ui(() => form.Dispose());
+        }
     }
 
     [Fact]

@@ -84,7 +84,7 @@ public class WorkerTests(AppFixture app)
     }
 
     [Fact]
-    public async Task Type2_backend_check_calls_the_backend_once_the_wait_has_passed()
+    public async Task Type2_backend_check_calls_the_backend_once_the_wait_has_passed_and_logs_its_failure()
     {
         int port = AppFixture.FreePort();
         int calls = 0;
@@ -114,6 +114,11 @@ public class WorkerTests(AppFixture app)
         await Worker.CheckBackendPdv(task, task.Name);
         Assert.Equal(1, calls);
         Assert.Equal(1, Stored(task.Id).LastExecutedStatus);
+
+        listener.Stop();
+        await Worker.CheckBackendPdv(task, task.Name);
+        Assert.Equal((0, 0), (Logs(task.Name).Last().ExecutionStatus, Stored(task.Id).LastExecutedStatus));
+        Assert.StartsWith("Error (388)", Logs(task.Name).Last().Result);
     }
 
     [Fact]
