@@ -54,13 +54,21 @@ public sealed class AppFixture : IDisposable
     }
 
     /// <summary>The program's form, made and shown on the UI thread as Main does.</summary>
-    public FrmTaskManager Form => _form ??= Ui(() =>
+    public FrmTaskManager Form => _form ??= Loaded(Ui(() =>
     {
         var form = Host.Services.GetRequiredService<FrmTaskManager>();
         form.SetRichTextBox(Program._richTextBox);
         form.Show();
         return form;
-    });
+    }));
+
+    /// <summary>Waits for the end of the form's Load (its reload of the service, its switches).</summary>
+    public FrmTaskManager Loaded(FrmTaskManager form)
+    {
+        var timer1 = (System.Windows.Forms.Timer)typeof(FrmTaskManager).GetField("timer1", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form);
+        WaitFor(() => Ui(() => timer1.Enabled));
+        return form;
+    }
 
     /// <summary>Whether the service lists a recurring job of that name; false while it cannot answer.</summary>
     public bool HasJob(string name)

@@ -7,18 +7,12 @@ namespace PriroLio.Tests;
 public class WindowTests(AppFixture app)
 {
     /// <summary>A new window with these switches, once its Load has handled them.</summary>
-    private FrmTaskManager Open(params string[] args)
+    private FrmTaskManager Open(params string[] args) => app.Loaded(app.Ui(() =>
     {
-        var form = app.Ui(() =>
-        {
-            var f = new FrmTaskManager(args);
-            f.Show();
-            return f;
-        });
-        var timer1 = (System.Windows.Forms.Timer)typeof(FrmTaskManager).GetField("timer1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-        AppFixture.WaitFor(() => app.Ui(() => timer1.Enabled));
+        var form = new FrmTaskManager(args);
+        form.Show();
         return form;
-    }
+    }));
 
     private (bool visible, FormWindowState state) State(Form form) => app.Ui(() => (form.Visible, form.WindowState));
 
