@@ -108,7 +108,7 @@ public class WorkerTests(AppFixture app)
         Assert.Equal(0, calls);
 
         // A new window's timer3 raises the flag after BackendWait seconds (1 here).
-        var form = app.Ui(() => { var f = new FrmTaskManager([]); f.Show(); return f; });
+        var form = app.Loaded(app.Ui(() => { var f = new FrmTaskManager([]); f.Show(); return f; }));
         AppFixture.WaitFor(() => VarGlobals.BackendPdvCheck);
         app.Ui(() => form.Dispose());
         await Worker.CheckBackendPdv(task, task.Name);
@@ -129,7 +129,7 @@ public class WorkerTests(AppFixture app)
         Task("Inicio", 3, app.Script("inicio-on.sh", $"echo x >> {on}"));
         app.Db(db => { db.AppTasks.Add(new AppTask { Name = "Inicio apagado", TaskType = 3, IsEnabled = 0, Path = app.Script("inicio-off.sh", $"echo x >> {off}") }); return db.SaveChanges(); });
 
-        var form = app.Ui(() => { var f = new FrmTaskManager(["/hide"]); f.Show(); return f; });
+        var form = app.Loaded(app.Ui(() => { var f = new FrmTaskManager(["/hide"]); f.Show(); return f; }));
         AppFixture.WaitFor(() => Logs("Inicio").Count == 1 && File.Exists(on));
         app.Ui(() => form.Dispose());
         Assert.Equal(["x"], File.ReadAllLines(on));
