@@ -136,6 +136,8 @@ public class ServiceTabTests(AppFixture app)
                 AppFixture.WaitFor(() => System.Diagnostics.Process.GetProcessesByName("SvrPdv").Length > 0);
                 Assert.Equal(new Dictionary<string, HealthStatus> { ["SvrPdv"] = HealthStatus.Healthy }, HealthAfterRestart(0, 1));
                 Assert.Equal(new Dictionary<string, HealthStatus> { ["SqlServer"] = HealthStatus.Degraded, ["SvrPdv"] = HealthStatus.Healthy }, HealthAfterRestart(1, 0));
+                // Both flags: SvrPdv is registered once, or the health check service refuses to start.
+                Assert.Equal(new Dictionary<string, HealthStatus> { ["SqlServer"] = HealthStatus.Degraded, ["SvrPdv"] = HealthStatus.Healthy }, HealthAfterRestart(1, 1));
                 process.Kill();
             }
             Assert.Empty(HealthAfterRestart(0, 0));
