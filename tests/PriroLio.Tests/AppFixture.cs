@@ -57,6 +57,7 @@ public sealed class AppFixture : IDisposable
     public FrmTaskManager Form => _form ??= Loaded(Ui(() =>
     {
         var form = Host.Services.GetRequiredService<FrmTaskManager>();
+        Program.KeepDesignerStacking(form);
         form.SetRichTextBox(Program._richTextBox);
         form.Show();
         return form;

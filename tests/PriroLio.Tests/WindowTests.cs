@@ -1,15 +1,17 @@
 using System.Reflection;
 using Microsoft.Win32.TaskScheduler;
+using PriroLio.Models;
 
 namespace PriroLio.Tests;
 
 [Collection("app")]
 public class WindowTests(AppFixture app)
 {
-    /// <summary>A new window with these switches, once its Load has handled them.</summary>
+    /// <summary>A new window with these switches, joined as Main joins it, once its Load has handled them.</summary>
     private FrmTaskManager Open(params string[] args) => app.Loaded(app.Ui(() =>
     {
         var form = new FrmTaskManager(args);
+        Program.KeepDesignerStacking(form);
         form.Show();
         return form;
     }));
@@ -36,16 +38,28 @@ public class WindowTests(AppFixture app)
     }
 
     [Fact]
-    public void Closing_only_hides_the_window_and_the_tray_Abrir_shows_it_again()
+    public void Closing_only_hides_the_window_and_the_tray_Abrir_shows_it_again_with_Leer_Datos_above_the_tabs()
     {
-        var form = Open("/normal");
+        // Started without switches, the window has no taskbar entry until "Abrir" gives it one.
+        var form = Open();
         app.Ui(() => form.Close());
         Assert.Equal((false, false), app.Ui(() => (form.Visible, form.IsDisposed)));
         var tray = (NotifyIcon)typeof(FrmTaskManager).GetField("_notifyIcon", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
         app.Ui(() => tray.ContextMenuStrip.Items[0].PerformClick());
         AppFixture.WaitFor(() => State(form) == (true, FormWindowState.Normal));
         Assert.Equal("Abrir", app.Ui(() => tray.ContextMenuStrip.Items[0].Text));
+
+        // A row added behind the form's back shows once "Leer Datos" is clicked on the screen.
+        var task = app.AddTask(new AppTask { Name = "Fila por Leer Datos", Path = "/bin/true", TaskType = 3, ExecuteAt = DateTime.Now });
+        var point = app.Ui(() => app.Find<Button>(form, "loadButton").PointToScreen(new System.Drawing.Point(20, 10)));
+        AppFixture.WaitFor(() =>
+        {
+            AppFixture.Output("xdotool", $"mousemove --sync {point.X} {point.Y} click 1");
+            Thread.Sleep(500);
+            return app.Ui(() => app.Find<DataGridView>(form, "tasksDataGridView").Rows.Cast<DataGridViewRow>().Any(r => (int)r.Cells["Id"].Value == task.Id));
+        });
         app.Ui(() => form.Dispose());
+        app.Db(db => { db.AppTasks.Remove(task); return db.SaveChanges(); });
     }
 
     [Fact]
