@@ -58,8 +58,10 @@ public sealed class AppFixture : IDisposable
     {
         var form = Host.Services.GetRequiredService<FrmTaskManager>();
         Program.KeepDesignerStacking(form);
+        Program.KeepWindowState(form);
         form.SetRichTextBox(Program._richTextBox);
         form.Show();
+        form.Activate(); // Application.Run shows its form, then activates it
         return form;
     }));
 

@@ -12,24 +12,34 @@ public class WindowTests(AppFixture app)
     {
         var form = new FrmTaskManager(args);
         Program.KeepDesignerStacking(form);
+        Program.KeepWindowState(form);
         form.Show();
+        form.Activate(); // Application.Run shows its form, then activates it
         return form;
     }));
 
     private (bool visible, FormWindowState state) State(Form form) => app.Ui(() => (form.Visible, form.WindowState));
 
+    /// <summary>Whether the form's window is mapped on the screen, neither hidden nor iconified.</summary>
+    private bool Mapped(Form form) => AppFixture.Output("xwininfo", $"-id {app.Ui(() => form.Handle)}").Contains("IsViewable");
+
     [Fact]
     public void Switches_set_the_window_state()
     {
-        var forms = new[] { Open("/normal"), Open("/minimize"), Open("/hide"), Open("/otro") };
+        var forms = new[] { Open("/normal"), Open("/minimize"), Open("/hide"), Open("/otro"), Open() };
         try
         {
             (bool, bool) Shown(Form form) => app.Ui(() => (form.Visible, form.ShowInTaskbar));
-            // The window manager answers a state change a little later; whether it iconifies a window
-            // that is mapped minimized varies, so /minimize is told by its hidden taskbar entry.
+            // The window manager answers a state change a little later.
             AppFixture.WaitFor(() => State(forms[0]) == (true, FormWindowState.Normal));
-            Assert.Equal([(true, true), (true, false), (false, false), (false, false)], forms.Select(Shown));
-            Assert.Equal([FormWindowState.Minimized, FormWindowState.Minimized], forms.Skip(2).Select(f => State(f).state));
+            Assert.Equal([(true, true), (true, false), (false, false), (false, false), (true, false)], forms.Select(Shown));
+            // The other starts leave the window out of sight and minimized; without a switch, as the
+            // constructor left it.
+            bool OutOfSight() => forms.Skip(1).All(f => State(f).state == FormWindowState.Minimized && !Mapped(f));
+            AppFixture.WaitFor(OutOfSight);
+            Thread.Sleep(1000);
+            Assert.True(OutOfSight());
+            Assert.True(Mapped(forms[0]));
         }
         finally
         {
@@ -38,28 +48,38 @@ public class WindowTests(AppFixture app)
     }
 
     [Fact]
-    public void Closing_only_hides_the_window_and_the_tray_Abrir_shows_it_again_with_Leer_Datos_above_the_tabs()
+    public void Closing_only_hides_the_window_and_the_tray_Abrir_shows_it_after_any_start_with_Leer_Datos_above_the_tabs()
     {
-        // Started without switches, the window has no taskbar entry until "Abrir" gives it one.
-        var form = Open();
-        app.Ui(() => form.Close());
-        Assert.Equal((false, false), app.Ui(() => (form.Visible, form.IsDisposed)));
-        var tray = (NotifyIcon)typeof(FrmTaskManager).GetField("_notifyIcon", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-        app.Ui(() => tray.ContextMenuStrip.Items[0].PerformClick());
-        AppFixture.WaitFor(() => State(form) == (true, FormWindowState.Normal));
-        Assert.Equal("Abrir", app.Ui(() => tray.ContextMenuStrip.Items[0].Text));
-
-        // A row added behind the form's back shows once "Leer Datos" is clicked on the screen.
-        var task = app.AddTask(new AppTask { Name = "Fila por Leer Datos", Path = "/bin/true", TaskType = 3, ExecuteAt = DateTime.Now });
-        var point = app.Ui(() => app.Find<Button>(form, "loadButton").PointToScreen(new System.Drawing.Point(20, 10)));
-        AppFixture.WaitFor(() =>
+        // Started without switches and closed, or started with /hide or /minimize, the window is out of
+        // sight and has no taskbar entry until "Abrir" gives it one.
+        var closed = Open();
+        app.Ui(() => closed.Close());
+        Assert.Equal((false, false), app.Ui(() => (closed.Visible, closed.IsDisposed)));
+        foreach (var form in new[] { closed, Open("/hide"), Open("/minimize") })
         {
-            AppFixture.Output("xdotool", $"mousemove --sync {point.X} {point.Y} click 1");
-            Thread.Sleep(500);
-            return app.Ui(() => app.Find<DataGridView>(form, "tasksDataGridView").Rows.Cast<DataGridViewRow>().Any(r => (int)r.Cells["Id"].Value == task.Id));
-        });
-        app.Ui(() => form.Dispose());
-        app.Db(db => { db.AppTasks.Remove(task); return db.SaveChanges(); });
+            var tray = (NotifyIcon)typeof(FrmTaskManager).GetField("_notifyIcon", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+            app.Ui(() => tray.ContextMenuStrip.Items[0].PerformClick());
+            AppFixture.WaitFor(() => State(form) == (true, FormWindowState.Normal) && Mapped(form));
+            Assert.Equal("Abrir", app.Ui(() => tray.ContextMenuStrip.Items[0].Text));
+            // The window made again keeps the grid as LoadData formatted it.
+            Assert.Equal(("nombre", false, true), app.Ui(() =>
+            {
+                var columns = app.Find<DataGridView>(form, "tasksDataGridView").Columns;
+                return (columns["Name"].HeaderText, columns["Id"].Visible, columns["Name"].Frozen);
+            }));
+
+            // A row added behind the form's back shows once "Leer Datos" is clicked on the screen.
+            var task = app.AddTask(new AppTask { Name = "Fila por Leer Datos", Path = "/bin/true", TaskType = 3, ExecuteAt = DateTime.Now });
+            var point = app.Ui(() => app.Find<Button>(form, "loadButton").PointToScreen(new System.Drawing.Point(20, 10)));
+            AppFixture.WaitFor(() =>
+            {
+                AppFixture.Output("xdotool", $"mousemove {point.X} {point.Y} click 1");
+                Thread.Sleep(500);
+                return app.Ui(() => app.Find<DataGridView>(form, "tasksDataGridView").Rows.Cast<DataGridViewRow>().Any(r => (int)r.Cells["Id"].Value == task.Id));
+            });
+            app.Ui(() => form.Dispose());
+            app.Db(db => { db.AppTasks.Remove(task); return db.SaveChanges(); });
+        }
     }
 
     [Fact]
