@@ -57,13 +57,19 @@ public sealed class AppFixture : IDisposable
     public FrmTaskManager Form => _form ??= Loaded(Ui(() =>
     {
         var form = Host.Services.GetRequiredService<FrmTaskManager>();
+        form.SetRichTextBox(Program._richTextBox);
+        return ShowAsMain(form);
+    }));
+
+    /// <summary>Joins the form as Main joins it and shows it as Application.Run does: shown, then activated.</summary>
+    public static FrmTaskManager ShowAsMain(FrmTaskManager form)
+    {
         Program.KeepDesignerStacking(form);
         Program.KeepWindowState(form);
-        form.SetRichTextBox(Program._richTextBox);
         form.Show();
-        form.Activate(); // Application.Run shows its form, then activates it
+        form.Activate();
         return form;
-    }));
+    }
 
     /// <summary>Waits for the end of the form's Load (its reload of the service, its switches).</summary>
     public FrmTaskManager Loaded(FrmTaskManager form)

@@ -8,15 +8,7 @@ namespace PriroLio.Tests;
 public class WindowTests(AppFixture app)
 {
     /// <summary>A new window with these switches, joined as Main joins it, once its Load has handled them.</summary>
-    private FrmTaskManager Open(params string[] args) => app.Loaded(app.Ui(() =>
-    {
-        var form = new FrmTaskManager(args);
-        Program.KeepDesignerStacking(form);
-        Program.KeepWindowState(form);
-        form.Show();
-        form.Activate(); // Application.Run shows its form, then activates it
-        return form;
-    }));
+    private FrmTaskManager Open(params string[] args) => app.Loaded(app.Ui(() => AppFixture.ShowAsMain(new FrmTaskManager(args))));
 
     private (bool visible, FormWindowState state) State(Form form) => app.Ui(() => (form.Visible, form.WindowState));
 
