@@ -159,7 +159,7 @@ public static class SubsFunctions
     public static DialogResult ShowInputDialog(ref string input)
     {
         Size size = new Size(200, 70);
-        Form inputBox = new Form
+        using Form inputBox = new Form
         {
             FormBorderStyle = FormBorderStyle.FixedDialog,
             ClientSize = size,
@@ -209,7 +209,7 @@ public static class SubsFunctions
     /// </summary>
     public static DialogResult InputBox(string title, string promptText, ref string value, bool password = false)
     {
-        Form form = new Form();
+        using Form form = new Form();
         Label label = new Label();
         TextBox textBox = new TextBox();
         Button buttonOk = new Button();
@@ -302,7 +302,7 @@ public static class SubsFunctions
         // Adjust for combined cases
         if (hours != "*" && minutes != "*")
         {
-            return $"{hour} con {minutes} minutos, {day}, {month}, {dayOfWeek}";
+            return $"{hour} {min}, {day}, {month}, {dayOfWeek}";
         }
 
         return $"{min} de {hour}, {day}, {month}, {dayOfWeek}";
@@ -375,6 +375,8 @@ public static class SubsFunctions
         // Translate months
         if (months == "*")
             translation.Append(", todos los meses");
+        else if (months.Contains("*/"))
+            translation.Append($", cada {months.Replace("*/", "")} meses");
         else
             translation.Append($", en el mes {TranslateMonth(months)}");
 

@@ -142,6 +142,14 @@ namespace PriroLio.Classes
                     return;
                 }
                 if (fileRemoto.Url == null) return;
+                // The installer runs silently, so both the answer that names it and its download
+                // must come over https.
+                if (!Uri.TryCreate(fileRemoto.Url, UriKind.Absolute, out Uri downloadUri) || downloadUri.Scheme != Uri.UriSchemeHttps
+                    || new Uri(queryUrl).Scheme != Uri.UriSchemeHttps)
+                {
+                    Log.Error("Direccion de actualizacion no segura: {url}", fileRemoto.Url);
+                    return;
+                }
 
                 await DownloadFileV2Async(fileRemoto.Url, downloadedFilePath);
 
@@ -231,7 +239,8 @@ namespace PriroLio.Classes
                 FileName = filePath,
                 WorkingDirectory = Path.GetDirectoryName(filePath),
                 Arguments = arguments,
-                UseShellExecute = false,
+                // Verb and WindowStyle apply only through the shell.
+                UseShellExecute = true,
                 Verb = "runas",
                 WindowStyle = ProcessWindowStyle.Minimized
             };

@@ -28,9 +28,8 @@ namespace PriroLio.Services
                 string xx = System.IO.File.GetLastWriteTime(fullPath).ToLongTimeString();
                 System.IO.File.GetLastWriteTime(fullPath).ToShortDateString();
 
-                // Only the time of day from the local last-write time survives the round trip
-                // through text; it is re-parsed against today's date before the UTC conversion.
-                DateTime dateTime = DateTime.Parse(xx);
+                // The local last-write time converts to UTC with the offset of its own date.
+                DateTime dateTime = System.IO.File.GetLastWriteTime(fullPath);
                 DateTime universalTime = dateTime.ToUniversalTime();
                 // The date part comes from the UTC write time and the time part from the local
                 // time converted to UTC, and the sum is shown in Pacific time.
@@ -73,7 +72,7 @@ namespace PriroLio.Services
                 string xx = System.IO.File.GetLastWriteTime(fullPath).ToLongTimeString();
                 System.IO.File.GetLastWriteTime(fullPath).ToShortDateString();
 
-                DateTime dateTime = DateTime.Parse(xx);
+                DateTime dateTime = System.IO.File.GetLastWriteTime(fullPath);
                 DateTime universalTime = dateTime.ToUniversalTime();
                 DateTime _Converted = TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime((System.IO.File.GetLastWriteTimeUtc(fullPath)).ToShortDateString()) + new TimeSpan(0, universalTime.Hour, universalTime.Minute, universalTime.Second, universalTime.Millisecond),
                                                                    TimeZoneInfo.FindSystemTimeZoneById("Pacific Standard Time"));

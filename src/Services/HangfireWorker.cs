@@ -35,6 +35,11 @@ namespace PriroLio.Services
         private static readonly HttpClient HttpClient = new HttpClient();
 
         /// <summary>
+        /// The java process started for each jar, by the jar's path: a jar runs under java's name.
+        /// </summary>
+        private readonly System.Collections.Concurrent.ConcurrentDictionary<string, Process> _jarProcesses = new();
+
+        /// <summary>
         /// Executes the main logic of the Hangfire worker, which includes loading configuration and executing tasks based on recurring jobs.
         /// </summary>
         /// <param name="stoppingToken">a cancellation token that is used to signal when the execution should stop</param>
@@ -138,7 +143,7 @@ namespace PriroLio.Services
                     }
                     else if (task.TaskType == 1) // Application check (e.g., verificar cada 9 minutos)
                     {
-                        string cronExpression = $"*/{task.IntervalInMinutes} * * * *";
+                        string cronExpression = GetIntervalCronExpression(task.IntervalInMinutes);
                         RecurringJob.AddOrUpdate(
                             recurringJobId: task.Name,
                             methodCall: () => CheckApplication(task, task.Name),
@@ -149,7 +154,7 @@ namespace PriroLio.Services
                     }
                     else if (task.TaskType == 2) // BackendPdv check (e.g., verificar cada 9 minutos)
                     {
-                        string cronExpression = $"*/{task.IntervalInMinutes} * * * *";
+                        string cronExpression = GetIntervalCronExpression(task.IntervalInMinutes);
                         RecurringJob.AddOrUpdate(
                             recurringJobId: task.Name,
                             methodCall: () => CheckBackendPdv(task, task.Name),
@@ -194,6 +199,20 @@ namespace PriroLio.Services
 
             // Generar y devolver la expresión cron
             return $"{minutes} {hours} * * *";
+        }
+
+        /// <summary>
+        /// Generates the cron expression of a check repeated every given number of minutes.
+        /// </summary>
+        /// <param name="intervalInMinutes">the interval in minutes (the form allows 0 to 120)</param>
+        /// <returns>a cron expression that runs the check at least that often</returns>
+        private static string GetIntervalCronExpression(int intervalInMinutes)
+        {
+            // A minute step takes 1 to 59: 0 runs every minute, and an hour or more steps the
+            // hours, so a part of an hour is dropped (90 runs every hour).
+            if (intervalInMinutes < 60)
+                return $"*/{Math.Max(intervalInMinutes, 1)} * * * *";
+            return $"0 */{intervalInMinutes / 60} * * *";
         }
 
 
@@ -367,10 +386,11 @@ namespace PriroLio.Services
                                 TimeSpan skipStartTime = task.SkipStartTime.Value.TimeOfDay;
                                 TimeSpan skipEndTime = task.SkipEndTime.Value.TimeOfDay;
 
-                                // The window is inclusive at both ends and assumes start <= end. A
-                                // window that crosses midnight, such as 22:00 to 02:00, never
-                                // matches.
-                                if (skipTime >= skipStartTime && skipTime <= skipEndTime)
+                                // The window is inclusive at both ends; one that ends before it
+                                // starts, such as 22:00 to 02:00, crosses midnight.
+                                if (skipStartTime <= skipEndTime
+                                    ? skipTime >= skipStartTime && skipTime <= skipEndTime
+                                    : skipTime >= skipStartTime || skipTime <= skipEndTime)
                                 {
                                     _logger.LogInformation("Tarea {checkName} - Omitiendo verificación de la aplicación entre {start} y {end}. Hora actual: {time}", task.Name, skipStartTime, skipEndTime, skipTime);
                                     // A skipped check is logged with status 0, the same status as
@@ -388,7 +408,12 @@ namespace PriroLio.Services
                     }
 
                     // Verificar si la aplicación ya está corriendo
-                    if (IsApplicationRunning(Path.GetFileNameWithoutExtension(task.Path)))
+                    // A shortcut runs under its target's name, and a jar as the java process
+                    // started for it.
+                    string runningPath = Path.GetExtension(task.Path) == ".lnk" ? GetShortcutData(task.Path).TargetPath : task.Path;
+                    if (string.Equals(Path.GetExtension(runningPath), ".jar", StringComparison.OrdinalIgnoreCase)
+                        ? _jarProcesses.TryGetValue(runningPath, out var jarProcess) && !jarProcess.HasExited
+                        : IsApplicationRunning(Path.GetFileNameWithoutExtension(runningPath)))
                         return;
 
                     _logger.LogInformation("Tarea {checkName} - La aplicación {appName} no se está ejecutando. Iniciando...", task.Name, appName);
@@ -532,8 +557,7 @@ namespace PriroLio.Services
                     if (_backendPdv == false)
                     {
                         _backendPdv = true;
-                        // Logs under task id 1, not task.Id.
-                        await LogExecution(1, task.Name ?? "", task.TaskType, status, msg);
+                        await LogExecution(task.Id, task.Name ?? "", task.TaskType, status, msg);
                     }
                     await SaveExecuteAtdata(task, status);
                     if (!success)
@@ -674,9 +698,11 @@ namespace PriroLio.Services
                 task.LastExecutedAt = DateTime.UtcNow;
                 task.LastExecutedStatus = sta;
 
-                // Update marks every column as modified, so this run overwrites any other edits to
-                // the row with the serialized values.
-                context.AppTasks.Update(task);
+                // Only the two execution columns are written, so edits made to the row since the
+                // job took its copy of the task are kept.
+                context.AppTasks.Attach(task);
+                context.Entry(task).Property(t => t.LastExecutedAt).IsModified = true;
+                context.Entry(task).Property(t => t.LastExecutedStatus).IsModified = true;
                 await context.SaveChangesAsync();
             }
             catch (Exception ex)
@@ -723,7 +749,7 @@ namespace PriroLio.Services
 
                 // java must be on the PATH. A missing runtime throws and gives false, but a jar
                 // that exits right after starting still gives true.
-                Process.Start(processStartInfo);
+                _jarProcesses[rutaJar] = Process.Start(processStartInfo);
                 return true;
             }
             catch (Exception)

@@ -1,6 +1,7 @@
 // Stand-in for the Windows Script Host COM library (Interop.IWshRuntimeLibrary), which no registry
 // serves and which needs COM: CreateShortcut reads TargetPath and WorkingDirectory from the .lnk
-// file itself (the MS-SHLLINK binary format: LinkInfo's local base path and the StringData).
+// file itself (the MS-SHLLINK binary format: LinkInfo's local base path and the StringData); a missing
+// file gives empty fields, as CreateShortcut does for a link not yet saved.
 using System.Text;
 
 namespace IWshRuntimeLibrary
@@ -26,6 +27,7 @@ namespace IWshRuntimeLibrary
 
         public ShellLink(string path)
         {
+            if (!File.Exists(path)) return;
             byte[] data = File.ReadAllBytes(path);
             int flags = BitConverter.ToInt32(data, 20);
             int pos = BitConverter.ToInt32(data, 0);

@@ -25,17 +25,19 @@ public class ServiceTabTests(AppFixture app)
         Assert.Equal(HttpStatusCode.OK, (await Call(HttpMethod.Post, "api/reload")).status);
     }
 
-    private static AppTask Check(string name, int enabled = 1) =>
-        new() { Name = name, Path = "/bin/true", TaskType = 1, IntervalInMinutes = 5, IsEnabled = enabled, ExecuteAt = DateTime.Now };
+    private static AppTask Check(string name, int enabled = 1, int interval = 5) =>
+        new() { Name = name, Path = "/bin/true", TaskType = 1, IntervalInMinutes = interval, IsEnabled = enabled, ExecuteAt = DateTime.Now };
 
     [Fact]
     public async Task Reload_makes_jobs_of_the_enabled_tasks_only_with_their_cron_text()
     {
-        await Reload(Check("Vigilar"), Check("Apagada", enabled: 0),
+        // The form allows intervals from 0 to 120 minutes; those that a minute step cannot hold come first.
+        await Reload(Check("Cada 90", interval: 90), Check("Cada 0", interval: 0), Check("Vigilar"), Check("Apagada", enabled: 0),
             new AppTask { Name = "Diaria", Path = "/bin/true", TaskType = 0, IsEnabled = 1, ExecuteAt = new DateTime(2026, 1, 1, 3, 15, 0) });
 
         var jobs = (await Jobs()).ToDictionary(j => (string)j["Id"]);
-        Assert.Equal(["Diaria", "Vigilar"], jobs.Keys.OrderBy(k => k));
+        Assert.Equal(["Cada 0", "Cada 90", "Diaria", "Vigilar"], jobs.Keys.OrderBy(k => k));
+        Assert.Equal(("0 */1 * * *", "*/1 * * * *"), ((string)jobs["Cada 90"]["Cron"], (string)jobs["Cada 0"]["Cron"]));
         Assert.Equal(("*/5 * * * *", "CheckApplication", "cada 5 minutos de cada hora, todos los días, todos los meses, todos los días de la semana"),
             ((string)jobs["Vigilar"]["Cron"], (string)jobs["Vigilar"]["MethodName"], (string)jobs["Vigilar"]["CronTranslate"]));
         Assert.Equal(("15 3 * * *", "a los 15 minutos a las 3 horas, todos los días, todos los meses, todos los días de la semana"),

@@ -34,10 +34,12 @@ public class WorkerTests(AppFixture app)
     {
         string output = Path.Combine(app.Root, "diaria-worker.txt");
         var task = Task("Diaria worker", 0, app.Script("diaria-worker.sh", $"pwd > {output}"));
+        // Disabled in the database after its job took its copy of the task: the run keeps that edit.
+        app.Db(db => { db.AppTasks.Single(t => t.Id == task.Id).IsEnabled = 0; return db.SaveChanges(); });
         await Worker.ExecuteDailyTask(task, task.Name);
         AppFixture.WaitFor(() => File.Exists(output) && File.ReadAllText(output).Trim() == app.Root);
         Assert.Equal(1, Assert.Single(Logs(task.Name)).ExecutionStatus);
-        Assert.Equal((1, true), (Stored(task.Id).LastExecutedStatus, Stored(task.Id).LastExecutedAt != null));
+        Assert.Equal((1, true, 0), (Stored(task.Id).LastExecutedStatus, Stored(task.Id).LastExecutedAt != null, Stored(task.Id).IsEnabled));
     }
 
     [Fact]
@@ -52,18 +54,24 @@ public class WorkerTests(AppFixture app)
     public async Task Type1_check_starts_the_program_only_when_it_is_not_running()
     {
         var task = Task("Vigilado", 1, Program("vigilado"), "30");
+        // A shortcut is running when its target is.
+        string lnk = Path.Combine(app.Root, "vigilado-atajo.lnk");
+        File.WriteAllBytes(lnk, Shortcut(Program("vigilado2"), app.Root));
+        var viaShortcut = Task("Vigilado por atajo", 1, lnk, "30");
         try
         {
-            await Worker.CheckApplication(task, task.Name);
-            AppFixture.WaitFor(() => System.Diagnostics.Process.GetProcessesByName("vigilado").Length == 1);
-            await Worker.CheckApplication(task, task.Name);
+            foreach (var each in new[] { task, viaShortcut }) await Worker.CheckApplication(each, each.Name);
+            AppFixture.WaitFor(() => System.Diagnostics.Process.GetProcessesByName("vigilado").Length == 1 && System.Diagnostics.Process.GetProcessesByName("vigilado2").Length == 1);
+            foreach (var each in new[] { task, viaShortcut }) await Worker.CheckApplication(each, each.Name);
             Thread.Sleep(1000);
             Assert.Single(System.Diagnostics.Process.GetProcessesByName("vigilado"));
+            Assert.Single(System.Diagnostics.Process.GetProcessesByName("vigilado2"));
             Assert.Single(Logs(task.Name));
+            Assert.Single(Logs(viaShortcut.Name));
         }
         finally
         {
-            foreach (var process in System.Diagnostics.Process.GetProcessesByName("vigilado")) process.Kill();
+            foreach (var process in System.Diagnostics.Process.GetProcessesByName("vigilado").Concat(System.Diagnostics.Process.GetProcessesByName("vigilado2"))) process.Kill();
         }
     }
 
