@@ -25,7 +25,6 @@ namespace PriroLio.Services
                 int year = Convert.ToInt32(fileBuildPart.Substring(0, 2));
                 DateTime aaa = Convert.ToDateTime("1/1/" + year.ToString());
 
-                string xx = System.IO.File.GetLastWriteTime(fullPath).ToLongTimeString();
                 System.IO.File.GetLastWriteTime(fullPath).ToShortDateString();
 
                 // The local last-write time converts to UTC with the offset of its own date.
@@ -69,7 +68,6 @@ namespace PriroLio.Services
                 int year = Convert.ToInt32(fileBuildPart.Substring(0, 2));
                 DateTime aaa = Convert.ToDateTime("1/1/" + year.ToString());
 
-                string xx = System.IO.File.GetLastWriteTime(fullPath).ToLongTimeString();
                 System.IO.File.GetLastWriteTime(fullPath).ToShortDateString();
 
                 DateTime dateTime = System.IO.File.GetLastWriteTime(fullPath);
