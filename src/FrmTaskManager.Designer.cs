@@ -50,12 +50,12 @@ namespace PriroLio
             argumentsTextBox = new TextBox();
             nameTextBox = new TextBox();
             pathTextBox = new TextBox();
-            tabPage3 = new TabPage();
+            serviceTabPage = new TabPage();
             taskMgrButton = new Button();
-            button1 = new Button();
+            registerServiceButton = new Button();
             logsButton = new Button();
             healthButton = new Button();
-            hanfireButton = new Button();
+            hangfireButton = new Button();
             reloadTasksButton = new Button();
             deleteTasksButton = new Button();
             showTasksButton = new Button();
@@ -67,11 +67,11 @@ namespace PriroLio
             stopConsoleAppButton = new Button();
             loadButton = new Button();
             exeOpenFileDialog = new OpenFileDialog();
-            timer1 = new System.Windows.Forms.Timer(components);
+            statusTimer = new System.Windows.Forms.Timer(components);
             timeLabel = new Label();
-            timer2 = new System.Windows.Forms.Timer(components);
+            clockTimer = new System.Windows.Forms.Timer(components);
             versionLabel = new Label();
-            timer3 = new System.Windows.Forms.Timer(components);
+            backendPdvTimer = new System.Windows.Forms.Timer(components);
             tabControl1.SuspendLayout();
             tabPage1.SuspendLayout();
             groupBox2.SuspendLayout();
@@ -79,13 +79,13 @@ namespace PriroLio
             ((System.ComponentModel.ISupportInitialize)pdvMinutesNumericUpDown).BeginInit();
             ((System.ComponentModel.ISupportInitialize)intervalMinutesNumericUpDown).BeginInit();
             ((System.ComponentModel.ISupportInitialize)tasksDataGridView).BeginInit();
-            tabPage3.SuspendLayout();
+            serviceTabPage.SuspendLayout();
             SuspendLayout();
             // 
             // tabControl1
             // 
             tabControl1.Controls.Add(tabPage1);
-            tabControl1.Controls.Add(tabPage3);
+            tabControl1.Controls.Add(serviceTabPage);
             tabControl1.Location = new Point(12, 12);
             tabControl1.Name = "tabControl1";
             tabControl1.SelectedIndex = 0;
@@ -434,29 +434,29 @@ namespace PriroLio
             pathTextBox.Size = new Size(449, 22);
             pathTextBox.TabIndex = 3;
             // 
-            // tabPage3
+            // serviceTabPage
             // 
-            tabPage3.Controls.Add(taskMgrButton);
-            tabPage3.Controls.Add(button1);
-            tabPage3.Controls.Add(logsButton);
-            tabPage3.Controls.Add(healthButton);
-            tabPage3.Controls.Add(hanfireButton);
-            tabPage3.Controls.Add(reloadTasksButton);
-            tabPage3.Controls.Add(deleteTasksButton);
-            tabPage3.Controls.Add(showTasksButton);
-            tabPage3.Controls.Add(serviceStatusLabel);
-            tabPage3.Controls.Add(exitAppButton);
-            tabPage3.Controls.Add(logCountLabel);
-            tabPage3.Controls.Add(logClearButton);
-            tabPage3.Controls.Add(startConsoleAppButton);
-            tabPage3.Controls.Add(stopConsoleAppButton);
-            tabPage3.Location = new Point(4, 23);
-            tabPage3.Name = "tabPage3";
-            tabPage3.Size = new Size(961, 340);
-            tabPage3.TabIndex = 2;
-            tabPage3.Text = "Servicio";
-            tabPage3.UseVisualStyleBackColor = true;
-            tabPage3.Click += tabPage3_Click;
+            serviceTabPage.Controls.Add(taskMgrButton);
+            serviceTabPage.Controls.Add(registerServiceButton);
+            serviceTabPage.Controls.Add(logsButton);
+            serviceTabPage.Controls.Add(healthButton);
+            serviceTabPage.Controls.Add(hangfireButton);
+            serviceTabPage.Controls.Add(reloadTasksButton);
+            serviceTabPage.Controls.Add(deleteTasksButton);
+            serviceTabPage.Controls.Add(showTasksButton);
+            serviceTabPage.Controls.Add(serviceStatusLabel);
+            serviceTabPage.Controls.Add(exitAppButton);
+            serviceTabPage.Controls.Add(logCountLabel);
+            serviceTabPage.Controls.Add(logClearButton);
+            serviceTabPage.Controls.Add(startConsoleAppButton);
+            serviceTabPage.Controls.Add(stopConsoleAppButton);
+            serviceTabPage.Location = new Point(4, 23);
+            serviceTabPage.Name = "serviceTabPage";
+            serviceTabPage.Size = new Size(961, 340);
+            serviceTabPage.TabIndex = 2;
+            serviceTabPage.Text = "Servicio";
+            serviceTabPage.UseVisualStyleBackColor = true;
+            serviceTabPage.Click += serviceTabPage_Click;
             // 
             // taskMgrButton
             // 
@@ -469,16 +469,16 @@ namespace PriroLio
             taskMgrButton.UseVisualStyleBackColor = true;
             taskMgrButton.Click += taskMgrButton_Click;
             // 
-            // button1
+            // registerServiceButton
             // 
-            button1.Font = new Font("Consolas", 8.25F, FontStyle.Regular, GraphicsUnit.Point, 0);
-            button1.Location = new Point(413, 288);
-            button1.Name = "button1";
-            button1.Size = new Size(76, 42);
-            button1.TabIndex = 21;
-            button1.Text = "Registrar Servicio";
-            button1.UseVisualStyleBackColor = true;
-            button1.Click += button1_Click_2;
+            registerServiceButton.Font = new Font("Consolas", 8.25F, FontStyle.Regular, GraphicsUnit.Point, 0);
+            registerServiceButton.Location = new Point(413, 288);
+            registerServiceButton.Name = "registerServiceButton";
+            registerServiceButton.Size = new Size(76, 42);
+            registerServiceButton.TabIndex = 21;
+            registerServiceButton.Text = "Registrar Servicio";
+            registerServiceButton.UseVisualStyleBackColor = true;
+            registerServiceButton.Click += registerServiceButton_Click;
             // 
             // logsButton
             // 
@@ -502,16 +502,16 @@ namespace PriroLio
             healthButton.UseVisualStyleBackColor = true;
             healthButton.Click += healthButton_Click;
             // 
-            // hanfireButton
+            // hangfireButton
             // 
-            hanfireButton.Font = new Font("Consolas", 8.25F);
-            hanfireButton.Location = new Point(495, 288);
-            hanfireButton.Name = "hanfireButton";
-            hanfireButton.Size = new Size(72, 24);
-            hanfireButton.TabIndex = 18;
-            hanfireButton.Text = "Hangfire";
-            hanfireButton.UseVisualStyleBackColor = true;
-            hanfireButton.Click += button1_Click_1;
+            hangfireButton.Font = new Font("Consolas", 8.25F);
+            hangfireButton.Location = new Point(495, 288);
+            hangfireButton.Name = "hangfireButton";
+            hangfireButton.Size = new Size(72, 24);
+            hangfireButton.TabIndex = 18;
+            hangfireButton.Text = "Hangfire";
+            hangfireButton.UseVisualStyleBackColor = true;
+            hangfireButton.Click += hangfireButton_Click;
             // 
             // reloadTasksButton
             // 
@@ -544,7 +544,7 @@ namespace PriroLio
             showTasksButton.TabIndex = 15;
             showTasksButton.Text = "Mostrar Tareas";
             showTasksButton.UseVisualStyleBackColor = true;
-            showTasksButton.Click += button1_Click;
+            showTasksButton.Click += showTasksButton_Click;
             // 
             // serviceStatusLabel
             // 
@@ -624,9 +624,9 @@ namespace PriroLio
             // 
             exeOpenFileDialog.FileName = "openFileDialog1";
             // 
-            // timer1
+            // statusTimer
             // 
-            timer1.Tick += timer1_Tick;
+            statusTimer.Tick += statusTimer_Tick;
             // 
             // timeLabel
             // 
@@ -639,9 +639,9 @@ namespace PriroLio
             timeLabel.Text = "00:00:00";
             timeLabel.TextAlign = ContentAlignment.MiddleCenter;
             // 
-            // timer2
+            // clockTimer
             // 
-            timer2.Tick += timer2_Tick;
+            clockTimer.Tick += clockTimer_Tick;
             // 
             // versionLabel
             // 
@@ -653,9 +653,9 @@ namespace PriroLio
             versionLabel.TabIndex = 34;
             versionLabel.TextAlign = ContentAlignment.MiddleRight;
             // 
-            // timer3
+            // backendPdvTimer
             // 
-            timer3.Tick += timer3_Tick;
+            backendPdvTimer.Tick += backendPdvTimer_Tick;
             // 
             // FrmTaskManager
             // 
@@ -683,7 +683,7 @@ namespace PriroLio
             ((System.ComponentModel.ISupportInitialize)pdvMinutesNumericUpDown).EndInit();
             ((System.ComponentModel.ISupportInitialize)intervalMinutesNumericUpDown).EndInit();
             ((System.ComponentModel.ISupportInitialize)tasksDataGridView).EndInit();
-            tabPage3.ResumeLayout(false);
+            serviceTabPage.ResumeLayout(false);
             ResumeLayout(false);
         }
 
@@ -717,7 +717,7 @@ namespace PriroLio
         private TextBox argumentsTextBox;
         private TextBox nameTextBox;
         private TextBox pathTextBox;
-        private TabPage tabPage3;
+        private TabPage serviceTabPage;
         private Button exitAppButton;
         private Label logCountLabel;
         private Button logClearButton;
@@ -725,10 +725,10 @@ namespace PriroLio
         private Button stopConsoleAppButton;
         private Button loadButton;
         private OpenFileDialog exeOpenFileDialog;
-        private System.Windows.Forms.Timer timer1;
+        private System.Windows.Forms.Timer statusTimer;
         private Label serviceStatusLabel;
         private Label timeLabel;
-        private System.Windows.Forms.Timer timer2;
+        private System.Windows.Forms.Timer clockTimer;
         private Button showTasksButton;
         private Button reloadTasksButton;
         private Button deleteTasksButton;
@@ -736,11 +736,11 @@ namespace PriroLio
         private NumericUpDown pdvMinutesNumericUpDown;
         private Button executeButton;
         private Button healthButton;
-        private Button hanfireButton;
+        private Button hangfireButton;
         private Button logsButton;
-        private Button button1;
+        private Button registerServiceButton;
         private Button taskMgrButton;
         private Label versionLabel;
-        private System.Windows.Forms.Timer timer3;
+        private System.Windows.Forms.Timer backendPdvTimer;
     }
 }

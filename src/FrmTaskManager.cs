@@ -41,7 +41,7 @@ namespace PriroLio
         private bool _doClose;
         private readonly string[] arguments;
         private bool _errorOnce;
-        private readonly TaskService ts = new TaskService();
+        private readonly TaskService _taskService = new TaskService();
         private int _backendPdvWait;
 
         public FrmTaskManager(string[] args)
@@ -135,18 +135,18 @@ namespace PriroLio
             VarGlobals.IsProcessingEnabled = true;
             
             // A 250 ms tick keeps the seconds on the clock from visibly lagging.
-            timer2.Interval = 250;
-            timer2.Enabled = true;
+            clockTimer.Interval = 250;
+            clockTimer.Enabled = true;
 
             // The status label asks the service every few seconds.
-            timer1.Interval = 5000;
-            timer1.Enabled = true;
+            statusTimer.Interval = 5000;
+            statusTimer.Enabled = true;
 
             // The setting is in seconds and the timer wants milliseconds. The default 300000 gives
             // 300,000,000 ms. The product must fit in an int, so the setting must stay at or below
             // 2,147,483 seconds. The timer also requires a value of at least 1.
-            timer3.Interval = _backendPdvWait * 1000;
-            timer3.Enabled = true;
+            backendPdvTimer.Interval = _backendPdvWait * 1000;
+            backendPdvTimer.Enabled = true;
 
             // Any unknown argument hides the form. With no arguments, it stays hidden, as the
             // constructor left it.
@@ -241,7 +241,7 @@ namespace PriroLio
         public void SetRichTextBox(RichTextBox richTextBoxLogs)
         {
             Controls.Add(richTextBoxLogs);
-            tabPage3.Controls.Add(richTextBoxLogs);
+            serviceTabPage.Controls.Add(richTextBoxLogs);
             richTextBoxLogs.TextChanged += richTextBox_TextChanged;
         }
 
@@ -444,7 +444,7 @@ namespace PriroLio
         private void ShowForm()
         {
             // The clock timer runs again when the form is shown and is stopped when it closes.
-            timer2.Enabled = true;
+            clockTimer.Enabled = true;
             Show();
             WindowState = FormWindowState.Normal;
             ShowInTaskbar = true;
@@ -452,7 +452,7 @@ namespace PriroLio
 
         private void CloseForm()
         {
-            timer2.Enabled = false;
+            clockTimer.Enabled = false;
             _notifyIcon.Visible = false;
             // The flag must be set before Close, because OnFormClosing reads it to decide between
             // exiting and hiding.
@@ -1378,7 +1378,7 @@ namespace PriroLio
             await RestartServiceTasks();
         }
 
-        private async void timer1_Tick(object sender, EventArgs e)
+        private async void statusTimer_Tick(object sender, EventArgs e)
         {
             await StatusServiceTasks();
         }
@@ -1444,12 +1444,12 @@ namespace PriroLio
             return res;
         }
 
-        private void tabPage3_Click(object sender, EventArgs e)
+        private void serviceTabPage_Click(object sender, EventArgs e)
         {
 
         }
 
-        private void timer2_Tick(object sender, EventArgs e)
+        private void clockTimer_Tick(object sender, EventArgs e)
         {
             timeLabel.Text = DateTime.Now.ToString("HH:mm:ss");
         }
@@ -1460,7 +1460,7 @@ namespace PriroLio
             string currentPath = Application.ExecutablePath;
             string taskName = VarGlobals.AppName;
 
-            TaskDefinition td = ts.NewTask();
+            TaskDefinition td = _taskService.NewTask();
             try
             {
                 //Desabilitado, solo se requiere el inicio con el inicio de sesion, se habilita en el futuro
@@ -1494,7 +1494,7 @@ namespace PriroLio
 
 
                 // Registra la tarea en el programador de tareas
-                ts.RootFolder.RegisterTaskDefinition(taskName, td);
+                _taskService.RootFolder.RegisterTaskDefinition(taskName, td);
                 Log.Information("Tarea creada para ejecutarse al inicio de sesion.");
 
             }
@@ -1509,7 +1509,7 @@ namespace PriroLio
             try
             {
                 // Accede a la carpeta raíz del Programador de tareas
-                TaskFolder rootFolder = ts.GetFolder("\\"); // "\\" representa la carpeta raíz
+                TaskFolder rootFolder = _taskService.GetFolder("\\"); // "\\" representa la carpeta raíz
 
                 // Itera sobre todas las tareas
                 foreach (Microsoft.Win32.TaskScheduler.Task task in rootFolder.Tasks)
@@ -1529,7 +1529,7 @@ namespace PriroLio
             return false;
         }
 
-        private async void button1_Click(object sender, EventArgs e)
+        private async void showTasksButton_Click(object sender, EventArgs e)
         {
             Log.Information("Obteniendo listado de tareas de Hangfire.");
            await GetJobsList();
@@ -1693,7 +1693,7 @@ namespace PriroLio
         {
         }
 
-        private async void button1_Click_1(object sender, EventArgs e)
+        private async void hangfireButton_Click(object sender, EventArgs e)
         {
             string apiUrl;
 
@@ -1732,7 +1732,7 @@ namespace PriroLio
             Process.Start("Explorer.exe", VarGlobals.LogDirectory);
         }
 
-        private void button1_Click_2(object sender, EventArgs e)
+        private void registerServiceButton_Click(object sender, EventArgs e)
         {
             Create_task();
         }
@@ -1744,7 +1744,7 @@ namespace PriroLio
 
         private void taskMgrButton_Click(object sender, EventArgs e)
         {
-            ts.StartSystemTaskSchedulerManager();
+            _taskService.StartSystemTaskSchedulerManager();
         }
 
 
@@ -1903,7 +1903,7 @@ namespace PriroLio
             }
         }
 
-        private void timer3_Tick(object sender, EventArgs e)
+        private void backendPdvTimer_Tick(object sender, EventArgs e)
         {
             // The timer works as a one-shot: on the first tick it turns itself off and raises the
             // global check flag. Later ticks return at once if the flag is already set.
@@ -1911,7 +1911,7 @@ namespace PriroLio
             {
                 return;
             }
-            timer3.Enabled = false;
+            backendPdvTimer.Enabled = false;
             VarGlobals.BackendPdvCheck = true;
             Log.Information("Inicio de verificación del servicio {taskName}.", "BackendPdv");
         }

@@ -74,8 +74,8 @@ public sealed class AppFixture : IDisposable
     /// <summary>Waits for the end of the form's Load (its reload of the service, its switches).</summary>
     public FrmTaskManager Loaded(FrmTaskManager form)
     {
-        var timer1 = (System.Windows.Forms.Timer)typeof(FrmTaskManager).GetField("timer1", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form);
-        WaitFor(() => Ui(() => timer1.Enabled));
+        var statusTimer = (System.Windows.Forms.Timer)typeof(FrmTaskManager).GetField("statusTimer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form);
+        WaitFor(() => Ui(() => statusTimer.Enabled));
         return form;
     }
 

@@ -112,7 +112,7 @@ public class ServiceTabTests(AppFixture app)
     public void Hangfire_and_Healthcheck_buttons_hand_their_pages_to_the_system_opener()
     {
         var form = app.Form;
-        var opened = app.Opened(() => { app.Click(form, "hanfireButton"); app.Click(form, "healthButton"); }, 2);
+        var opened = app.Opened(() => { app.Click(form, "hangfireButton"); app.Click(form, "healthButton"); }, 2);
         Assert.Equal([$"http://localhost:{app.Port}/hangfire", $"http://localhost:{app.Port}/healthcheck-ui"], opened);
     }
 

@@ -115,7 +115,7 @@ public class WorkerTests(AppFixture app)
         await Worker.CheckBackendPdv(task, task.Name);
         Assert.Equal(0, calls);
 
-        // A new window's timer3 raises the flag after BackendWait seconds (1 here).
+        // A new window's backendPdvTimer raises the flag after BackendWait seconds (1 here).
         var form = app.Loaded(app.Ui(() => { var f = new FrmTaskManager([]); f.Show(); return f; }));
         AppFixture.WaitFor(() => VarGlobals.BackendPdvCheck);
         app.Ui(() => form.Dispose());
