@@ -104,9 +104,7 @@ namespace PriroLio
             // before querying.
             optionsBuilder.UseSqlite($"Data Source={VarGlobals.DataDirectory}/sierratask.db");
 
-            AppDbContext dbContext = new(optionsBuilder.Options);
-
-            _dbContext = dbContext;
+            _dbContext = new(optionsBuilder.Options);
         }
 
         private async void FrmTaskManager_Load(object sender, EventArgs e)
@@ -499,7 +497,7 @@ namespace PriroLio
             intervalMinutesNumericUpDown.Value = 1;
             // The execute time defaults to the start of the current hour. The skip window defaults
             // to that hour's :00 to :20.
-            executeAtDateTimePicker.Value = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, 0, 0); ;
+            executeAtDateTimePicker.Value = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, 0, 0);
             skipTimeCheckbox.Checked = false;
             skipStartTimeDateTimePicker.Value = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, 0, 0);
             skipEndTimeDateTimePicker.Value = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, 20, 0);
@@ -843,7 +841,7 @@ namespace PriroLio
                     break;
                 case DateTimeKind.Utc:
                     // Convertir la hora de UTC a la zona horaria local
-                    e.Value = ((DateTime)e.Value).ToLocalTime();
+                    e.Value = fecha.ToLocalTime();
                     break;
             }
         }

@@ -37,8 +37,7 @@ public static class SubsFunctions
             dgv.ColumnHeadersDefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleCenter;
             dgv.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.DisableResizing;
             dgv.ColumnHeadersVisible = true;
-            var alternatingRowsDefaultCellStyle = new DataGridViewCellStyle { BackColor = Color.GreenYellow };
-            dgv.AlternatingRowsDefaultCellStyle = alternatingRowsDefaultCellStyle;
+            dgv.AlternatingRowsDefaultCellStyle = new DataGridViewCellStyle { BackColor = Color.GreenYellow };
 
             // Restores the bound column order in case the display order was changed.
             foreach (DataGridViewColumn column in dgv.Columns)
@@ -324,9 +323,7 @@ public static class SubsFunctions
         string month = (months == "*") ? "todos los meses" : $"en el mes {months}";
         string dayOfWeek = (daysOfWeek == "*") ? "todos los días de la semana" : $"en el día {daysOfWeek} de la semana";
 
-        string text = $"{hour} {min}, {day}, {month}, {dayOfWeek}".Trim(' ', ','); ;
-
-        return text;
+        return $"{hour} {min}, {day}, {month}, {dayOfWeek}".Trim(' ', ',');
     }
 
     public static string TranslateCronToText(string cronExpression)

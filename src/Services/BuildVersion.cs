@@ -25,8 +25,6 @@ namespace PriroLio.Services
                 int year = Convert.ToInt32(fileBuildPart.Substring(0, 2));
                 DateTime aaa = Convert.ToDateTime("1/1/" + year.ToString());
 
-                System.IO.File.GetLastWriteTime(fullPath).ToShortDateString();
-
                 // The local last-write time converts to UTC with the offset of its own date.
                 DateTime dateTime = System.IO.File.GetLastWriteTime(fullPath);
                 DateTime universalTime = dateTime.ToUniversalTime();
@@ -67,8 +65,6 @@ namespace PriroLio.Services
                 int month = Convert.ToInt32(fileBuildPart.Substring(2, 3));
                 int year = Convert.ToInt32(fileBuildPart.Substring(0, 2));
                 DateTime aaa = Convert.ToDateTime("1/1/" + year.ToString());
-
-                System.IO.File.GetLastWriteTime(fullPath).ToShortDateString();
 
                 DateTime dateTime = System.IO.File.GetLastWriteTime(fullPath);
                 DateTime universalTime = dateTime.ToUniversalTime();

@@ -78,8 +78,7 @@ namespace PriroLio.Services
                 databaseService.Initialize();
 
                 var context = scope.ServiceProvider.GetRequiredService<AppDbContext>();
-                // ToList never returns null, so the fallback to an empty list never applies.
-                var appTasks = context.AppTasks.ToList() ?? [];
+                var appTasks = context.AppTasks.ToList();
 
                 // Crear los trabajos recurrentes en Hangfire
                 ConfigureJobs(appTasks);
@@ -377,9 +376,7 @@ namespace PriroLio.Services
                     // Revisar si debemos omitir la verificacion debido a que estamos ejecutandola tarea dentro del tiempo de espera
                     try
                     {
-                        // task is already dereferenced on the left, so the null check on the right
-                        // never guards anything.
-                        if (task.SkipTime == 1 && task != null)
+                        if (task.SkipTime == 1)
                         {
                             if (task.SkipStartTime.HasValue && task.SkipEndTime.HasValue)
                             {
@@ -516,7 +513,7 @@ namespace PriroLio.Services
                         // Arguments holds host[:port]; the scheme and API path are added here.
                         if (task.Arguments != null && task.Arguments != "")
                         {
-                            var apiUrl = "http://" + task.Arguments.ToString() + "/api/parametrosGenerales/serverState";
+                            var apiUrl = "http://" + task.Arguments + "/api/parametrosGenerales/serverState";
                             // No cancellation token is passed, so a hung call is limited only by
                             // the shared HttpClient's default timeout.
                             var response = await HttpClient.GetAsync(apiUrl);
@@ -722,9 +719,7 @@ namespace PriroLio.Services
             // The WSH COM object is never released.
             WshShell shell = new WshShell();
 
-            IWshShortcut shortcut = (IWshShortcut)shell.CreateShortcut(rutaAccesoDirecto);
-
-            return shortcut;
+            return (IWshShortcut)shell.CreateShortcut(rutaAccesoDirecto);
         }
 
         /// <summary>
@@ -734,7 +729,6 @@ namespace PriroLio.Services
         /// <returns>true if the process was started, false otherwise</returns>
         private bool ExecuteJarFile(string rutaJar)
         {
-            bool success = false;
             try
             {
                 // Configurar el proceso
@@ -756,7 +750,7 @@ namespace PriroLio.Services
             {
             }
 
-            return success;
+            return false;
         }
 
     }
