@@ -1796,7 +1796,7 @@ namespace PriroLio
                 workingDirectory = shortcut.WorkingDirectory;
             }
 
-            ProcessStartInfo process = new ProcessStartInfo()
+            ProcessStartInfo processStartInfo = new ProcessStartInfo()
             {
                 FileName = filePath,
                 WorkingDirectory = workingDirectory,
@@ -1818,7 +1818,7 @@ namespace PriroLio
                 }
                 else
                 {
-                    Process.Start(process);
+                    Process.Start(processStartInfo);
                     return true;
                 }
 
@@ -1842,7 +1842,7 @@ namespace PriroLio
             try
             {
                 // Configura la información del proceso para ejecutar el archivo .jar
-                ProcessStartInfo process = new ProcessStartInfo()
+                ProcessStartInfo processStartInfo = new ProcessStartInfo()
                 {
                     FileName = "java",  // Ejecuta Java
                     Arguments = "-jar \"" + rutaJar + "\"", // Argumentos para ejecutar el archivo .jar
@@ -1852,7 +1852,7 @@ namespace PriroLio
                 };
 
                 // Inicia el proceso
-                Process.Start(process);
+                Process.Start(processStartInfo);
                 res = true;
             }
             catch (Exception)

@@ -23,7 +23,7 @@ namespace PriroLio.Services
                 // throw and the method returns the empty result.
                 int month = Convert.ToInt32(fileBuildPart.Substring(2, 3));
                 int year = Convert.ToInt32(fileBuildPart.Substring(0, 2));
-                DateTime aaa = Convert.ToDateTime("1/1/" + year.ToString());
+                DateTime firstDayOfYear = Convert.ToDateTime("1/1/" + year.ToString());
 
                 // The local last-write time converts to UTC with the offset of its own date.
                 DateTime dateTime = System.IO.File.GetLastWriteTime(fullPath);
@@ -32,9 +32,9 @@ namespace PriroLio.Services
                 // time converted to UTC, and the sum is shown in Pacific time.
                 // FindSystemTimeZoneById uses the Windows zone id, so it throws where that id is
                 // unknown.
-                DateTime _Converted = TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime((System.IO.File.GetLastWriteTimeUtc(fullPath)).ToShortDateString()) + new TimeSpan(0, universalTime.Hour, universalTime.Minute, universalTime.Second, universalTime.Millisecond),
+                DateTime pacificBuildTime = TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime((System.IO.File.GetLastWriteTimeUtc(fullPath)).ToShortDateString()) + new TimeSpan(0, universalTime.Hour, universalTime.Minute, universalTime.Second, universalTime.Millisecond),
                                                                    TimeZoneInfo.FindSystemTimeZoneById("Pacific Standard Time"));
-                fullVersion = _Converted.ToString("yyyy/MM/dd HH:mm:ss");
+                fullVersion = pacificBuildTime.ToString("yyyy/MM/dd HH:mm:ss");
                 fullVersion = Environment.NewLine + Environment.NewLine + "Api version: " + version + "     Build Date: " + fullVersion;
 
                 string SystemEnv = Environment.NewLine + Environment.NewLine + "System: Native installation, ";
@@ -64,14 +64,14 @@ namespace PriroLio.Services
                 string fileBuildPart = fileVersion.FileBuildPart.ToString();
                 int month = Convert.ToInt32(fileBuildPart.Substring(2, 3));
                 int year = Convert.ToInt32(fileBuildPart.Substring(0, 2));
-                DateTime aaa = Convert.ToDateTime("1/1/" + year.ToString());
+                DateTime firstDayOfYear = Convert.ToDateTime("1/1/" + year.ToString());
 
                 DateTime dateTime = System.IO.File.GetLastWriteTime(fullPath);
                 DateTime universalTime = dateTime.ToUniversalTime();
-                DateTime _Converted = TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime((System.IO.File.GetLastWriteTimeUtc(fullPath)).ToShortDateString()) + new TimeSpan(0, universalTime.Hour, universalTime.Minute, universalTime.Second, universalTime.Millisecond),
+                DateTime pacificBuildTime = TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime((System.IO.File.GetLastWriteTimeUtc(fullPath)).ToShortDateString()) + new TimeSpan(0, universalTime.Hour, universalTime.Minute, universalTime.Second, universalTime.Millisecond),
                                                                    TimeZoneInfo.FindSystemTimeZoneById("Pacific Standard Time"));
                 // The literal T inside the format string gives, for example, 2024/05/01T13:45:00.
-                string buildDate = _Converted.ToString("yyyy/MM/ddTHH:mm:ss");
+                string buildDate = pacificBuildTime.ToString("yyyy/MM/ddTHH:mm:ss");
 
                 return version + "|" + buildDate;
             }

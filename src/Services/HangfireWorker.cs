@@ -178,16 +178,16 @@ namespace PriroLio.Services
         private static string GetCronExpression(DateTime executeAt)
         {
             // Obtener la fecha actual
-            var nowUtc = DateTime.Now;
+            var now = DateTime.Now;
 
             // Extraer solo la hora y minutos del valor proporcionado
             TimeSpan timeOfDay = executeAt.TimeOfDay;
 
             // Crear una nueva fecha combinando la fecha actual y la hora dada
-            DateTime dateTimeExecute = new(nowUtc.Year, nowUtc.Month, nowUtc.Day, timeOfDay.Hours, timeOfDay.Minutes, timeOfDay.Seconds);
+            DateTime dateTimeExecute = new(now.Year, now.Month, now.Day, timeOfDay.Hours, timeOfDay.Minutes, timeOfDay.Seconds);
 
             // Si la fecha combinada es anterior a la fecha y hora actual, se ajusta al siguiente día
-            if (nowUtc > dateTimeExecute)
+            if (now > dateTimeExecute)
             {
                 dateTimeExecute = dateTimeExecute.AddDays(1); // Ajustar la fecha si ya pasó
             }
@@ -365,8 +365,8 @@ namespace PriroLio.Services
             {
                 await Policy.WrapAsync(circuitBreakerPolicy, retryPolicy).ExecuteAsync(async () =>
                 {
-                    var skipStart = DateTime.Now;
-                    var skipTime = skipStart.TimeOfDay;
+                    var now = DateTime.Now;
+                    var currentTime = now.TimeOfDay;
                     string appName = Path.GetFileNameWithoutExtension(task.Path);
                     int status = 0;
 
@@ -386,10 +386,10 @@ namespace PriroLio.Services
                                 // The window is inclusive at both ends; one that ends before it
                                 // starts, such as 22:00 to 02:00, crosses midnight.
                                 if (skipStartTime <= skipEndTime
-                                    ? skipTime >= skipStartTime && skipTime <= skipEndTime
-                                    : skipTime >= skipStartTime || skipTime <= skipEndTime)
+                                    ? currentTime >= skipStartTime && currentTime <= skipEndTime
+                                    : currentTime >= skipStartTime || currentTime <= skipEndTime)
                                 {
-                                    _logger.LogInformation("Tarea {checkName} - Omitiendo verificación de la aplicación entre {start} y {end}. Hora actual: {time}", task.Name, skipStartTime, skipEndTime, skipTime);
+                                    _logger.LogInformation("Tarea {checkName} - Omitiendo verificación de la aplicación entre {start} y {end}. Hora actual: {time}", task.Name, skipStartTime, skipEndTime, currentTime);
                                     // A skipped check is logged with status 0, the same status as
                                     // a failure.
                                     await LogExecution(task.Id, task.Name, task.TaskType, status, "Omitiendo verificacion tarea " + task.Name);
