@@ -25,14 +25,9 @@ namespace PriroLio.Services
                 int year = Convert.ToInt32(fileBuildPart.Substring(0, 2));
                 DateTime firstDayOfYear = Convert.ToDateTime("1/1/" + year.ToString());
 
-                // The local last-write time converts to UTC with the offset of its own date.
-                DateTime dateTime = System.IO.File.GetLastWriteTime(fullPath);
-                DateTime universalTime = dateTime.ToUniversalTime();
-                // The date part comes from the UTC write time and the time part from the local
-                // time converted to UTC, and the sum is shown in Pacific time.
-                // FindSystemTimeZoneById uses the Windows zone id, so it throws where that id is
-                // unknown.
-                DateTime pacificBuildTime = TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime((System.IO.File.GetLastWriteTimeUtc(fullPath)).ToShortDateString()) + new TimeSpan(0, universalTime.Hour, universalTime.Minute, universalTime.Second, universalTime.Millisecond),
+                // The UTC write time is shown in Pacific time. FindSystemTimeZoneById uses the
+                // Windows zone id, so it throws where that id is unknown.
+                DateTime pacificBuildTime = TimeZoneInfo.ConvertTimeFromUtc(System.IO.File.GetLastWriteTimeUtc(fullPath),
                                                                    TimeZoneInfo.FindSystemTimeZoneById("Pacific Standard Time"));
                 fullVersion = pacificBuildTime.ToString("yyyy/MM/dd HH:mm:ss");
                 fullVersion = Environment.NewLine + Environment.NewLine + "Api version: " + version + "     Build Date: " + fullVersion;
@@ -66,9 +61,7 @@ namespace PriroLio.Services
                 int year = Convert.ToInt32(fileBuildPart.Substring(0, 2));
                 DateTime firstDayOfYear = Convert.ToDateTime("1/1/" + year.ToString());
 
-                DateTime dateTime = System.IO.File.GetLastWriteTime(fullPath);
-                DateTime universalTime = dateTime.ToUniversalTime();
-                DateTime pacificBuildTime = TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime((System.IO.File.GetLastWriteTimeUtc(fullPath)).ToShortDateString()) + new TimeSpan(0, universalTime.Hour, universalTime.Minute, universalTime.Second, universalTime.Millisecond),
+                DateTime pacificBuildTime = TimeZoneInfo.ConvertTimeFromUtc(System.IO.File.GetLastWriteTimeUtc(fullPath),
                                                                    TimeZoneInfo.FindSystemTimeZoneById("Pacific Standard Time"));
                 // The literal T inside the format string gives, for example, 2024/05/01T13:45:00.
                 string buildDate = pacificBuildTime.ToString("yyyy/MM/ddTHH:mm:ss");
